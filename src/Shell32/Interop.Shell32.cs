@@ -14,6 +14,7 @@ namespace Shell32
     [ComImport]
     [TypeIdentifier]
     [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Folder
     {
         [DispId(1610743812)]
@@ -31,6 +32,7 @@ namespace Shell32
     [DefaultMember("Name")]
     [TypeIdentifier]
     [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface FolderItem
     {
         object GetFolder
@@ -49,6 +51,7 @@ namespace Shell32
     [ComImport]
     [TypeIdentifier]
     [Guid("744129E0-CBE5-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface FolderItems : IEnumerable
     {
         /// <summary>

@@ -330,6 +330,7 @@ namespace isrep
                     // File.Copy does not overwrite. A file that already exists in the folder, or
                     // that is still locked, is skipped silently.
                     File.Copy(files[i], dest);
+                    numberOfLogFiles++;
                 }
                 catch { }
             }
