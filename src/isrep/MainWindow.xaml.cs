@@ -49,9 +49,7 @@ namespace isrep
                 makeScreenShot();
                 return;
             }
-            Stream iconStream;
-            Assembly asm = Assembly.GetExecutingAssembly();
-            iconStream = asm.GetManifestResourceStream("isrep.isrep_16.ico");
+            Stream iconStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("isrep.isrep_16.ico");
             m_menu.MenuItems.Add(new System.Windows.Forms.MenuItem("Report an issue (Ctrl+Alt+PrtSc) ...", new EventHandler(doOnHotkey)));
             m_menu.MenuItems.Add(new System.Windows.Forms.MenuItem("-"));
             m_menu.MenuItems.Add(new System.Windows.Forms.MenuItem("Show", new EventHandler(doOnMenuItemShowClick)));
